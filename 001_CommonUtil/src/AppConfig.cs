@@ -113,10 +113,9 @@ namespace CommonUtil
         public static void DelAppSetting(string Key)
         {
             Configuration obj = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            // No RefreshSection follows, so the cached AppSettings still show the deleted key
-            // until restart.
             obj.AppSettings.Settings.Remove(Key);
             obj.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("appSettings");
         }
         ///<summary>
         ///<para>5.删除 configuration/connectionStrings 节中的 key/value 记录</para>
@@ -127,9 +126,9 @@ namespace CommonUtil
         public static void DelConnectionString(string Name)
         {
             Configuration obj = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            // Like DelAppSetting, the cached section is not refreshed after removal.
             obj.ConnectionStrings.ConnectionStrings.Remove(Name);
             obj.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("connectionStrings");
         }
         ///<summary>
         ///<para>9.遍历AppSettings下所有节点值同GetAppSetting(参数) 不建议使用此方法，对于开发者来属强度太低</para>

@@ -180,7 +180,10 @@ namespace CommonUtil
         /// <returns>小于返回1，否则返回0</returns>
         public static int FileVersionCompare(string oldVerStr, string newVerStr)
         {
-            if (oldVerStr.CompareTo(newVerStr) < 0)
+            // 版本号逐段按数字比较；空版本（文件不存在）低于任何版本
+            Version oldVer, newVer;
+            int result = Version.TryParse(oldVerStr, out oldVer) && Version.TryParse(newVerStr, out newVer) ? oldVer.CompareTo(newVer) : oldVerStr.CompareTo(newVerStr);
+            if (result < 0)
             {
                 // 需要更新
                 return 1;

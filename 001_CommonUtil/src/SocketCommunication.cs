@@ -141,8 +141,20 @@ namespace CommonUtil
         /// <returns></returns>
         public string ReceiveFileStream(TcpClient client, NetworkStream nstream)
         {
-
-            return null;
+            byte[] bytes = new byte[client.ReceiveBufferSize];
+            int recSize = 0;
+            using (MemoryStream ms = new MemoryStream())
+            {
+                if (nstream.CanRead)
+                {
+                    // SendFileStream marks no end, so read until the peer closes the connection.
+                    while ((recSize = nstream.Read(bytes, 0, bytes.Length)) > 0)
+                    {
+                        ms.Write(bytes, 0, recSize);
+                    }
+                }
+                return Encoding.Default.GetString(ms.ToArray());
+            }
         }
 
     }
