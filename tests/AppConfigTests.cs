@@ -57,21 +57,6 @@ public class AppConfigTests
         });
     }
 
-    [Fact(Skip = "Mono's System.Configuration writes no removal with ConfigurationSaveMode.Modified")]
-    public void OwnConfigFileDeleteIsSeenAtOnce()
-    {
-        WithOwnConfigFile(() =>
-        {
-            AppConfig.AddAppSetting("cuDel", "v");
-            AppConfig.AddConnectionString("cuDelConn", "Data Source=a");
-            AppConfig.DelAppSetting("cuDel");
-            AppConfig.DelConnectionString("cuDelConn");
-            Reload();
-            Assert.Null(AppConfig.GetAppSetting("cuDel"));
-            Assert.Null(ConfigurationManager.ConnectionStrings["cuDelConn"]);
-        });
-    }
-
     [Fact]
     public void AccountSetFileByNameAndPath()
     {
