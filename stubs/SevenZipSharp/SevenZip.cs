@@ -49,12 +49,9 @@ namespace SevenZip
 
     public class SevenZipCompressor
     {
-        private static string libraryPath;
-
-        /// <summary>Kept for callers that name 7z.dll; 7zz is used in its place.</summary>
+        /// <summary>For callers that name 7z.dll; 7zz is used in its place, so there is nothing to load.</summary>
         public static void SetLibraryPath(string path)
         {
-            libraryPath = path;
         }
 
         public OutArchiveFormat ArchiveFormat { get; set; }
