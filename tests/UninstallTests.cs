@@ -18,7 +18,7 @@ public class UninstallTests
             string output = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
             Assert.Equal(0, p.ExitCode);
-            Assert.Equal(new[] { "/i {A}", "/i {B}" }, output.Split('\n').Where(l => l != "").OrderBy(l => l));
+            Assert.Equal(new[] { "/x {A}", "/x {B}" }, output.Split('\n').Where(l => l != "").OrderBy(l => l));
         }
     }
 }

@@ -108,9 +108,8 @@ namespace Uninstall
                     System.Diagnostics.Process proc = new System.Diagnostics.Process();
                     proc.StartInfo.FileName = path + "\\msiexec.exe";
                     // Quotes are removed so the code stays one quoted argument. For example,
-                    // "/u={X}" runs msiexec.exe /i "{X}". For a product that is already installed,
-                    // this opens its maintenance dialog, which offers removal.
-                    proc.StartInfo.Arguments = " /i \"" + productCode.Replace("\"", "") + "\"";
+                    // "/u={X}" runs msiexec.exe /x "{X}", which removes that product.
+                    proc.StartInfo.Arguments = " /x \"" + productCode.Replace("\"", "") + "\"";
                     // Nothing waits for msiexec to finish. Each /u argument starts its own
                     // process.
                     proc.Start();
