@@ -51,8 +51,10 @@ public class AppConfigTests
             Reload();
             Assert.Equal("Data Source=a", AppConfig.GetConnectionString("cuConn"));
             AppConfig.SetConnectionString("cuConn", "Data Source=b");
+            for (int i = 0; i < 9; i++) AppConfig.AddConnectionString("cuMore" + i, "Data Source=m");
             Reload();
             Assert.Equal("Data Source=b", AppConfig.GetConnectionString("cuConn"));
+            // ten of its own, and more from machine.config
             Assert.Contains("Data Source=b", AppConfig.GetConnectionStrings(0));
         });
     }
@@ -78,6 +80,8 @@ public class AppConfigTests
             Assert.Equal("v", AppConfig.GetAppSetting("k", name));
             AppConfig.SetAppSetting("k", "w", name);
             Assert.Equal("w", AppConfig.GetAppSetting("k", name));
+            Assert.Throws<NullReferenceException>(() => AppConfig.SetAppSetting("none", "w", name));
+            Assert.Throws<NullReferenceException>(() => AppConfig.SetConnectionString("none", "C", "cs", name));
             AppConfig.SetConnectionString("n1", "C", "cs", name);
             Assert.Equal("C", AppConfig.GetZhangTaoString("n1", name));
             Assert.Equal("cs", AppConfig.GetConnectionString("n1", name));

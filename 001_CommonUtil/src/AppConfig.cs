@@ -138,10 +138,10 @@ namespace CommonUtil
         ///<returns>返回按App.config文件中configuration/appSettings节点中顺序的value值给数组</returns>
         public static string[] GetAppSettings(int valCount)
         {
-            // The array length is at least 10 and grows only to valCount. More settings than the
-            // length throw IndexOutOfRange, and fewer leave trailing nulls.
+            // The array length is at least 10, valCount and the number of settings; fewer settings
+            // leave trailing nulls.
             if (valCount <= 10) valCount = 10;//默认至少10条
-            string[] retunVal = new string[valCount];
+            string[] retunVal = new string[Math.Max(valCount, ConfigurationManager.AppSettings.Count)];
             int i = 0;
             //遍历AppSettings节中的Key
             foreach (string k in ConfigurationManager.AppSettings)
@@ -160,9 +160,9 @@ namespace CommonUtil
         public static string[] GetConnectionStrings(int valCount)
         {
             // The collection includes entries inherited from machine.config, so the count can
-            // exceed those in the app's own file.
+            // exceed those in the app's own file; the array grows to hold them all.
             if (valCount <= 10) valCount = 10;//默认至少10条
-            string[] retunVal = new string[valCount];
+            string[] retunVal = new string[Math.Max(valCount, ConfigurationManager.ConnectionStrings.Count)];
             int i = 0;
             foreach (ConnectionStringSettings k in ConfigurationManager.ConnectionStrings)
             {
@@ -234,9 +234,8 @@ namespace CommonUtil
                 XmlElement xElem1;
                 xNode = xDoc.SelectSingleNode("//appSettings");
                 // The key is spliced into the XPath, so a key containing an apostrophe breaks the
-                // query and falls to the catch. The leading "//" searches the whole document, not
-                // just appSettings.
-                xElem1 = (XmlElement)xNode.SelectSingleNode("//add[@key='" + Key + "']");
+                // query and falls to the catch. Only the add elements of appSettings are searched.
+                xElem1 = (XmlElement)xNode.SelectSingleNode("add[@key='" + Key + "']");
                 // A missing key and any load or parse failure both return an empty string, so
                 // callers cannot tell them apart.
                 if (xElem1 != null) return xElem1.GetAttribute("value");
@@ -266,7 +265,7 @@ namespace CommonUtil
                 xNode = xDoc.SelectSingleNode("//connectionStrings");
                 // Returns the raw stored value; unlike GetDTConnectionStrings this does not
                 // decrypt it.
-                xElem1 = (XmlElement)xNode.SelectSingleNode("//add[@name='" + Name + "']");
+                xElem1 = (XmlElement)xNode.SelectSingleNode("add[@name='" + Name + "']");
                 if (xElem1 != null) return xElem1.GetAttribute("connectionString");
                 else return "";
             }
@@ -292,7 +291,7 @@ namespace CommonUtil
                 XmlNode xNode;
                 XmlElement xElem1;
                 xNode = xDoc.SelectSingleNode("//connectionStrings");
-                xElem1 = (XmlElement)xNode.SelectSingleNode("//add[@name='" + Name + "']");
+                xElem1 = (XmlElement)xNode.SelectSingleNode("add[@name='" + Name + "']");
                 // GetAttribute returns an empty string when the zhangtao attribute is missing.
                 if (xElem1 != null) return xElem1.GetAttribute("zhangtao");
                 else return "";
@@ -380,14 +379,15 @@ namespace CommonUtil
                 XmlNode node;
                 XmlElement el1;
                 node = doc.SelectSingleNode("//appSettings");
-                el1 = (XmlElement)node.SelectSingleNode("//add[@key='" + Key + "']");
-                // A missing key makes el1 null; the exception is swallowed and the file is left
+                el1 = (XmlElement)node.SelectSingleNode("add[@key='" + Key + "']");
+                // A missing key makes el1 null; the exception is rethrown and the file is left
                 // unchanged.
                 el1.SetAttribute("value", Value);
                 doc.Save(path);
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                throw ex;
             }
         }
         /// <summary>
@@ -407,15 +407,16 @@ namespace CommonUtil
                 XmlNode node;
                 XmlElement el1;
                 node = doc.SelectSingleNode("//connectionStrings");
-                el1 = (XmlElement)node.SelectSingleNode("//add[@name='" + Name + "']");
+                el1 = (XmlElement)node.SelectSingleNode("add[@name='" + Name + "']");
                 // The connection string is written as given, so callers must pass it already
                 // encrypted for the table readers to decrypt it.
                 el1.SetAttribute("zhangtao", ZhangTao);
                 el1.SetAttribute("connectionString", connectionString);
                 doc.Save(path);
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                throw ex;
             }
         }
         /// <summary>
@@ -443,7 +444,7 @@ namespace CommonUtil
                 el1.SetAttribute("zhangtao", ZhangTao);
                 el1.SetAttribute("connectionString", connectionString);
                 // Throws inside the try if connectionStrings is missing; that error is rethrown to
-                // the caller, unlike the Set methods.
+                // the caller, as in the Set methods.
                 node.AppendChild(el1);
                 doc.Save(path);
             }
@@ -468,7 +469,7 @@ namespace CommonUtil
                 XmlNode node;
                 XmlElement el1;
                 node = doc.SelectSingleNode("//connectionStrings");
-                el1 = (XmlElement)node.SelectSingleNode("//add[@name='" + Name + "']");
+                el1 = (XmlElement)node.SelectSingleNode("add[@name='" + Name + "']");
                 if (el1 != null)
                 {
                     el1.ParentNode.RemoveChild(el1);
