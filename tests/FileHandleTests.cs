@@ -21,6 +21,8 @@ public class FileHandleTests
             FileHandle.CopeFile("cu_f.txt", "cu_g.txt");
             Assert.Equal("abc", File.ReadAllText(Dir + "cu_g.txt"));
             Assert.Equal(AbcMd5, FileHandle.GetFileMD5Hash("cu_g.txt"));
+            // a file that another reader holds open, like a DLL in use
+            using (File.OpenRead(Dir + "cu_g.txt")) Assert.Equal(AbcMd5, FileHandle.GetFileMD5Hash("cu_g.txt"));
             Assert.True(FileHandle.FileVersionEqual("cu_f.txt", AbcMd5));
             Assert.Equal("cu_f.txt|" + AbcMd5 + ",cu_none.txt|", FileHandle.FileMD5HashArray(new ArrayList { "cu_f.txt", "cu_none.txt" }));
             Assert.Equal("cu_g", FileHandle.GetFileShortName(Dir + "cu_g.txt"));
@@ -36,13 +38,16 @@ public class FileHandleTests
             Assert.False(File.Exists(Dir + "cu_zero.txt"));
             Assert.True(File.Exists(Dir + "cu_f.txt"));
             Assert.True(FileHandle.IsFileExists("cu_f.txt", true));
-            Assert.Equal(0, new FileInfo(Dir + "cu_f.txt").Length);
+            Assert.Equal("abc", File.ReadAllText(Dir + "cu_f.txt"));
+            Assert.True(FileHandle.IsFileExists("cu_new.txt", true));
+            Assert.True(File.Exists(Dir + "cu_new.txt"));
         }
         finally
         {
             File.Delete(Dir + "cu_f.txt");
             File.Delete(Dir + "cu_g.txt");
             File.Delete(Dir + "cu_zero.txt");
+            File.Delete(Dir + "cu_new.txt");
         }
     }
 

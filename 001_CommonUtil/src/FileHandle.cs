@@ -30,12 +30,12 @@ namespace CommonUtil
         public static bool IsFileExists(string fileName, bool isCreat)
         {
             string fileFullPath = CurrentPath + fileName;
-            if (System.IO.File.Exists(fileFullPath))
+            if (System.IO.File.Exists(fileFullPath) || isCreat)
             {
                 if (isCreat)
                 {
                     fileFullPath = fileFullPath.TrimEnd();
-                    FileStream fs = new FileStream(fileFullPath, FileMode.Create);
+                    FileStream fs = new FileStream(fileFullPath, FileMode.OpenOrCreate);
                     fs.Position = 0;
                     fs.Dispose();
                 }
@@ -263,7 +263,7 @@ namespace CommonUtil
                 string fileFullPath = CurrentPath + fileName;
                 try
                 {
-                    FileStream file = new FileStream(fileFullPath, System.IO.FileMode.Open);
+                    FileStream file = new FileStream(fileFullPath, System.IO.FileMode.Open, FileAccess.Read);
                     MD5 md5 = new MD5CryptoServiceProvider();
                     byte[] retVal = md5.ComputeHash(file);
                     file.Close();
