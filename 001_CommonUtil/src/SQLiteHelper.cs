@@ -358,10 +358,12 @@ namespace CommonUtil
         {
             try
             {
-                SQLiteCommand cmd = new SQLiteCommand();
-                PrepareCommand(cmd, null, cmdText, p);
-                SQLiteDataReader sdr = cmd.ExecuteReader();
-                return sdr;
+                using (SQLiteCommand cmd = new SQLiteCommand())
+                {
+                    PrepareCommand(cmd, null, cmdText, p);
+                    SQLiteDataReader sdr = cmd.ExecuteReader();
+                    return sdr;
+                }
             }
             catch (SQLiteException)
             {
@@ -407,7 +409,7 @@ namespace CommonUtil
             DataSet ds = new DataSet();
             try
             {
-                if (recordCount < 0) recordCount = int.Parse(ExecuteScalar(countText, p).ToString());
+                if (recordCount < 0) recordCount = Convert.ToInt32(ExecuteScalar(countText, p));
                 using (SQLiteCommand cmd = new SQLiteCommand())
                 {
                     PrepareCommand(cmd, null, cmdText, p);
