@@ -48,7 +48,7 @@ public class SqlServerFixture : IDisposable
         listener.Stop();
         string file = Path.Combine(Path.GetTempPath(), "sqlserver-standin-" + Guid.NewGuid().ToString("N") + ".db");
         files.Add(file);
-        var server = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\"", Path.Combine(Path.GetDirectoryName(typeof(SqlServerFixture).Assembly.Location), "SqlServer.exe"), port, file))
+        var server = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\" x", Path.Combine(Path.GetDirectoryName(typeof(SqlServerFixture).Assembly.Location), "SqlServer.exe"), port, file))
         {
             UseShellExecute = false,
             RedirectStandardOutput = true,
@@ -186,7 +186,7 @@ public class SqlServerTests : IClassFixture<SqlServerFixture>, IDisposable
 
         SqlParameter[] q = helper.CreatePrams(new[] { "@n" }, new[] { SqlDbType.VarChar }, new[] { ParameterDirection.InputOutput }, new[] { 10 }, new[] { "x" });
         Assert.Equal(ParameterDirection.InputOutput, q[0].Direction);
-        Assert.Null(q[0].Value);
+        Assert.Equal("x", q[0].Value);
     }
 
     [Fact]
@@ -268,11 +268,12 @@ public class SqlServerTests : IClassFixture<SqlServerFixture>, IDisposable
 
         Assert.Equal(new[] { "2b", "3c" }, Ids(h.ExecuteXmlReader("ItemsXml", 2)));
         Assert.Equal(new[] { "3c" }, Ids(h.ExecuteXmlReader("ItemsXml", 3)));
+        using (SqlTransaction t = h.Connection.BeginTransaction()) Assert.Equal(new[] { "3c" }, Ids(h.ExecuteXmlReader(t, "ItemsXml", 3)));
         Assert.Throws<ArgumentException>(() => h.ExecuteXmlReader("ItemsXml", 1, 2));
 
         // with the procedure gone, only the cache can still give its parameters
         h.ExecuteCommand("DROP PROCEDURE ItemsXml");
-        SqlParameter[] cached = SqlHelperParameterCache.GetSpParameterSet(h.Connection.ConnectionString, "ItemsXml");
+        SqlParameter[] cached = SqlHelperParameterCache.GetSpParameterSet(fx.Conn, "ItemsXml");
         Assert.Equal(new[] { "@min" }, cached.Select(p => p.ParameterName));
         Assert.Equal(SqlDbType.Int, cached[0].SqlDbType);
     }

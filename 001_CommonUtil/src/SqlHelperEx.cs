@@ -746,10 +746,10 @@ namespace CommonUtil
                     }
                 }
             }
-            catch (SqlException ex)
+            catch (Exception ex)
             {
                 Logger.Record(string.Format("执行ExecuteProcWithTrans[{0}]引起异常: {1}~{2}~{3}", procName, ex.Message, ex.Source, ex.StackTrace), LogType.Error);
-                // Any SqlException from the procedure undoes all of its work in this transaction
+                // Any exception from the procedure undoes all of its work in this transaction
                 // before the exception is rethrown.
                 SqlTrans.Rollback();
                 htReturn = null;
@@ -779,9 +779,9 @@ namespace CommonUtil
             {
                 parameters[i] = new SqlParameter(PramsName[i], DbType[i], _size[i]);
                 parameters[i].Direction = _dire[i];
-                // Only Input parameters receive a value, and it is passed as a string; Output and
-                // InputOutput parameters are left without a value.
-                if (_dire[i] == System.Data.ParameterDirection.Input)
+                // Input and InputOutput parameters receive the value as a string; Output parameters
+                // are left without a value.
+                if (_dire[i] == System.Data.ParameterDirection.Input || _dire[i] == System.Data.ParameterDirection.InputOutput)
                 {
                     parameters[i].Value = _value[i];
                 }
@@ -940,11 +940,11 @@ namespace CommonUtil
                         cmd.ExecuteNonQuery();
                     }
                 }
-                // Commit happens only after every statement has run; the first SqlException rolls
+                // Commit happens only after every statement has run; the first exception rolls
                 // back everything done so far.
                 trans.Commit();
             }
-            catch (SqlException ex)
+            catch (Exception ex)
             {
                 // ArrayList.ToString() gives the type name, so the log shows no SQL text here.
                 Logger.Record(string.Format("执行ExecuteSqlTransaction[{0}]引起异常: {1}~{2}~{3}", sqlStringList.ToString(), ex.Message, ex.Source, ex.StackTrace), LogType.Error);
@@ -987,7 +987,8 @@ namespace CommonUtil
             {
                 // The parameter set is taken from the cache, keyed by connection string and
                 // procedure name, and the values are assigned by position in that set's order.
-                SqlParameter[] commandParameters = SqlHelperParameterCache.GetSpParameterSet(this.Connection.ConnectionString, spName);
+                // connString is used, as an open connection's ConnectionString drops the password.
+                SqlParameter[] commandParameters = SqlHelperParameterCache.GetSpParameterSet(this.connString, spName);
                 AssignParameterValues(commandParameters, paramValues);
                 return ExecuteXmlReader(CommandType.StoredProcedure, spName, commandParameters);
             }
@@ -1012,9 +1013,9 @@ namespace CommonUtil
         {
             if ((paramValues != null) && (paramValues.Length > 0))
             {
-                // The cache lookup uses the transaction's connection string, so the transaction
-                // must still be active, with a connection.
-                SqlParameter[] commandParameters = SqlHelperParameterCache.GetSpParameterSet(transaction.Connection.ConnectionString, spName);
+                // The command runs on this.Connection, which the transaction must belong to, so the
+                // cache lookup uses the same connString.
+                SqlParameter[] commandParameters = SqlHelperParameterCache.GetSpParameterSet(this.connString, spName);
                 AssignParameterValues(commandParameters, paramValues);
                 return ExecuteXmlReader(transaction, CommandType.StoredProcedure, spName, commandParameters);
             }

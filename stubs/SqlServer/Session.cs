@@ -1,7 +1,8 @@
 // Stand-in for Microsoft SQL Server, which cannot run on this machine. It is a small TDS 7.4
 // endpoint that speaks just what Mono's System.Data.SqlClient sends (PRELOGIN without TLS, LOGIN7,
 // SQL batches, RPC, transaction manager requests, attention) and runs every statement on SQLite.
-// Start: mono SqlServer.exe PORT DATAFILE.db  (listens on 127.0.0.1:PORT, prints "listening").
+// Start: mono SqlServer.exe PORT DATAFILE.db [PASSWORD]  (listens on 127.0.0.1:PORT, prints "listening");
+// with PASSWORD, a login that does not carry it fails as SQL Server's does (error 18456).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -23,6 +24,7 @@ namespace SqlServerStandIn
         static void Main(string[] args)
         {
             string file = Path.GetFullPath(args[1]);
+            if (args.Length > 2) Session.Password = args[2];
             using (var db = Session.Open(file))
             using (var c = new SQLiteCommand(Session.Schema, db)) c.ExecuteNonQuery();
             var listener = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
@@ -70,6 +72,9 @@ CREATE TABLE IF NOT EXISTS __procparams(proc TEXT COLLATE NOCASE, ord int, PARAM
         const string ParamsQuery = @"SELECT PARAMETER_NAME, PARAMETER_TYPE, MANAGED_DATA_TYPE, CHARACTER_MAXIMUM_LENGTH,
  NUMERIC_PRECISION, NUMERIC_SCALE, SS_DATETIME_PRECISION, TYPE_CATALOG_NAME, TYPE_SCHEMA_NAME, TYPE_NAME, XML_CATALOGNAME,
  XML_SCHEMANAME, XML_SCHEMACOLLECTIONNAME FROM __procparams WHERE proc = @procedure_name ORDER BY ord";
+
+        /// <summary>The password every login must carry, or null to take any.</summary>
+        public static string Password;
 
         const byte DONE = 0xFD, DONEPROC = 0xFE, DONEINPROC = 0xFF;
         const int MORE = 1, ERROR = 2, COUNT = 0x10;
@@ -189,6 +194,15 @@ CREATE TABLE IF NOT EXISTS __procparams(proc TEXT COLLATE NOCASE, ord int, PARAM
             int size = BitConverter.ToInt32(p, 8);
             int at = p[68] | p[69] << 8, chars = p[70] | p[71] << 8;
             string dbName = chars > 0 ? Encoding.Unicode.GetString(p, at, chars * 2) : "master";
+            // the password's bytes come with their nibbles swapped and XORed with 0xA5 (MS-TDS LOGIN7)
+            byte[] pwd = new byte[(p[46] | p[47] << 8) * 2];
+            for (int i = 0, b; i < pwd.Length; i++) { b = p[(p[44] | p[45] << 8) + i] ^ 0xA5; pwd[i] = (byte)(b << 4 | b >> 4); }
+            if (Password != null && Encoding.Unicode.GetString(pwd) != Password)
+            {
+                Error(new ServerError("Login failed for user '" + Encoding.Unicode.GetString(p, p[40] | p[41] << 8, (p[42] | p[43] << 8) * 2) + "'.", 18456), "");
+                w.Done(DONE, ERROR, 0, 0);
+                return packetSize;
+            }
             EnvString(1, dbName, "master");
             w.Token(0xE3, b => { b.U8(7); b.U8(5); b.Raw(TType.Coll); b.U8(0); });
             EnvString(2, "us_english", "");
