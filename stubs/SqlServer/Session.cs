@@ -194,12 +194,15 @@ CREATE TABLE IF NOT EXISTS __procparams(proc TEXT COLLATE NOCASE, ord int, PARAM
             int size = BitConverter.ToInt32(p, 8);
             int at = p[68] | p[69] << 8, chars = p[70] | p[71] << 8;
             string dbName = chars > 0 ? Encoding.Unicode.GetString(p, at, chars * 2) : "master";
-            // the password's bytes come with their nibbles swapped and XORed with 0xA5 (MS-TDS LOGIN7)
-            byte[] pwd = new byte[(p[46] | p[47] << 8) * 2];
-            for (int i = 0, b; i < pwd.Length; i++) { b = p[(p[44] | p[45] << 8) + i] ^ 0xA5; pwd[i] = (byte)(b << 4 | b >> 4); }
+            // offsets and lengths of the user name and password; the password's bytes come with
+            // their nibbles swapped and XORed with 0xA5 (MS-TDS LOGIN7)
+            var r = new Rd(p, 40);
+            int userAt = r.U16(), userChars = r.U16(), pwdAt = r.U16(), pwdChars = r.U16();
+            byte[] pwd = new Rd(p, pwdAt).Bytes(pwdChars * 2);
+            for (int i = 0, b; i < pwd.Length; i++) { b = pwd[i] ^ 0xA5; pwd[i] = (byte)(b << 4 | b >> 4); }
             if (Password != null && Encoding.Unicode.GetString(pwd) != Password)
             {
-                Error(new ServerError("Login failed for user '" + Encoding.Unicode.GetString(p, p[40] | p[41] << 8, (p[42] | p[43] << 8) * 2) + "'.", 18456), "");
+                Error(new ServerError("Login failed for user '" + new Rd(p, userAt).Str(userChars) + "'.", 18456), "");
                 w.Done(DONE, ERROR, 0, 0);
                 return packetSize;
             }
