@@ -148,14 +148,13 @@ namespace CommonUtil
         /// </summary>
         public static string GetFileShortName(string fullPath)
         {
-            return GetFileName(fullPath).Replace(GetFileExtension(fullPath), string.Empty); ;
+            return GetFileName(fullPath).Replace(GetFileExtension(fullPath), string.Empty);
         }
 
         public static string GetFileVersion()
         {
             FileVersionInfo vInfo = FileVersionInfo.GetVersionInfo(CurrentFullPath);
-            string version = string.Format("{0}.{1}.{2}.{3}", vInfo.FileMajorPart, vInfo.FileMinorPart, vInfo.FileBuildPart, vInfo.FilePrivatePart);
-            return version;
+            return string.Format("{0}.{1}.{2}.{3}", vInfo.FileMajorPart, vInfo.FileMinorPart, vInfo.FileBuildPart, vInfo.FilePrivatePart);
         }
 
         /// <summary>
@@ -166,8 +165,7 @@ namespace CommonUtil
             if (File.Exists(filePath + fileName))
             {
                 FileVersionInfo vInfo = FileVersionInfo.GetVersionInfo(filePath + fileName);
-                string version = string.Format("{0}.{1}.{2}.{3}", vInfo.FileMajorPart, vInfo.FileMinorPart, vInfo.FileBuildPart, vInfo.FilePrivatePart);
-                return version;
+                return string.Format("{0}.{1}.{2}.{3}", vInfo.FileMajorPart, vInfo.FileMinorPart, vInfo.FileBuildPart, vInfo.FilePrivatePart);
             }
             return string.Empty;
         }

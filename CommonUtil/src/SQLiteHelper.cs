@@ -226,8 +226,7 @@ namespace CommonUtil
         {
             try
             {
-                DataSet ds = null;
-                ds = ExecuteDataset(cmdText, p);
+                DataSet ds = ExecuteDataset(cmdText, p);
                 if (ds != null)
                 {
                     return ds.Tables[0];
@@ -317,8 +316,7 @@ namespace CommonUtil
                 using (SQLiteCommand cmd = new SQLiteCommand())
                 {
                     PrepareCommand(cmd, null, cmdText, p);
-                    int val = cmd.ExecuteNonQuery();
-                    return val;
+                    return cmd.ExecuteNonQuery();
                 }
             }
             catch (SQLiteException)
@@ -339,8 +337,7 @@ namespace CommonUtil
                 using (SQLiteCommand cmd = new SQLiteCommand())
                 {
                     PrepareCommand(cmd, null, cmdText, null);
-                    SQLiteDataReader sdr = cmd.ExecuteReader();
-                    return sdr;
+                    return cmd.ExecuteReader();
                 }
             }
             catch (SQLiteException)
@@ -361,8 +358,7 @@ namespace CommonUtil
                 using (SQLiteCommand cmd = new SQLiteCommand())
                 {
                     PrepareCommand(cmd, null, cmdText, p);
-                    SQLiteDataReader sdr = cmd.ExecuteReader();
-                    return sdr;
+                    return cmd.ExecuteReader();
                 }
             }
             catch (SQLiteException)

@@ -815,8 +815,7 @@ namespace CommonUtil
                 _size[i] = int.Parse(paramList[i].Split('~')[3]);
                 _value[i] = paramList[i].Split('~')[4];
             }
-            SqlParameter[] rtnparameters = CreatePrams(PramsName, DbType, _dire, _size, _value);
-            return rtnparameters;
+            return CreatePrams(PramsName, DbType, _dire, _size, _value);
         }
         #endregion
 
@@ -967,12 +966,12 @@ namespace CommonUtil
         /// <returns></returns>
         public XmlReader ExecuteXmlReader(CommandType commandType, string commandText)
         {
-            return ExecuteXmlReader(commandType, commandText, (SqlParameter[])null);
+            return ExecuteXmlReader(commandType, commandText, null);
         }
         public XmlReader ExecuteXmlReader(CommandType commandType, string commandText, params SqlParameter[] parameters)
         {
             SqlCommand cmd = new SqlCommand();
-            PrepareCommand(cmd, (SqlTransaction)null, commandType, commandText, parameters);
+            PrepareCommand(cmd, null, commandType, commandText, parameters);
             XmlReader retval = cmd.ExecuteXmlReader();
             // Clearing the parameters lets the same SqlParameter objects be attached to another
             // command. The returned XmlReader still reads over the shared connection, so it must
@@ -999,7 +998,7 @@ namespace CommonUtil
         }
         public XmlReader ExecuteXmlReader(SqlTransaction transaction, CommandType commandType, string commandText)
         {
-            return ExecuteXmlReader(transaction, commandType, commandText, (SqlParameter[])null);
+            return ExecuteXmlReader(transaction, commandType, commandText, null);
         }
         public XmlReader ExecuteXmlReader(SqlTransaction transaction, CommandType commandType, string commandText, params SqlParameter[] parameters)
         {
@@ -1041,7 +1040,7 @@ namespace CommonUtil
                 // must exist in the target table.
                 for (int j = 0; j < _dt.Columns.Count; j++)
                 {
-                    _Columns = _Columns + _dt.Columns[j].ColumnName.ToString().Trim() + ",";
+                    _Columns = _Columns + _dt.Columns[j].ColumnName.Trim() + ",";
                 }
 
                 // For example, columns Id and Name with target T give "select top 0 Id,Name from
