@@ -68,8 +68,8 @@ namespace CommonUtil
         {
             Configuration obj = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
             // The provider is always fixed to SqlClient whatever the string targets.
-            ConnectionStringSettings settring = new ConnectionStringSettings(Name, connectionString, "System.Data.SqlClient");
-            obj.ConnectionStrings.ConnectionStrings.Add(settring);
+            ConnectionStringSettings setting = new ConnectionStringSettings(Name, connectionString, "System.Data.SqlClient");
+            obj.ConnectionStrings.ConnectionStrings.Add(setting);
             //保存对config的修改               
             obj.Save(ConfigurationSaveMode.Modified);
             ConfigurationManager.RefreshSection("connectionStrings");
@@ -141,15 +141,15 @@ namespace CommonUtil
             // The array length is at least 10, valCount and the number of settings; fewer settings
             // leave trailing nulls.
             if (valCount <= 10) valCount = 10;//默认至少10条
-            string[] retunVal = new string[Math.Max(valCount, ConfigurationManager.AppSettings.Count)];
+            string[] returnVal = new string[Math.Max(valCount, ConfigurationManager.AppSettings.Count)];
             int i = 0;
             //遍历AppSettings节中的Key
             foreach (string k in ConfigurationManager.AppSettings)
             {
-                retunVal[i] = ConfigurationManager.AppSettings[k];
+                returnVal[i] = ConfigurationManager.AppSettings[k];
                 i++;
             }
-            return retunVal;
+            return returnVal;
         }
         ///<summary>
         ///<para>10.遍历connectionStrings下所有节点值同GetConnectionString(参数) 不建议使用此方法，对于开发者来属强度太低</para>
@@ -162,14 +162,14 @@ namespace CommonUtil
             // The collection includes entries inherited from machine.config, so the count can
             // exceed those in the app's own file; the array grows to hold them all.
             if (valCount <= 10) valCount = 10;//默认至少10条
-            string[] retunVal = new string[Math.Max(valCount, ConfigurationManager.ConnectionStrings.Count)];
+            string[] returnVal = new string[Math.Max(valCount, ConfigurationManager.ConnectionStrings.Count)];
             int i = 0;
             foreach (ConnectionStringSettings k in ConfigurationManager.ConnectionStrings)
             {
-                retunVal[i] = k.ConnectionString;
+                returnVal[i] = k.ConnectionString;
                 i++;
             }
-            return retunVal;
+            return returnVal;
         }
         #endregion
 

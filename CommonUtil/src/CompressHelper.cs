@@ -65,11 +65,11 @@ namespace CommonUtil
                     }
                 }
 
-                string diectoryNameNameStr = Path.GetDirectoryName(zipedFilePath);
-                if (!diectoryNameNameStr.EndsWith(@"\"))
-                    diectoryNameNameStr += @"\";
-                if (!Directory.Exists(diectoryNameNameStr))
-                    Directory.CreateDirectory(diectoryNameNameStr);
+                string directoryName = Path.GetDirectoryName(zipedFilePath);
+                if (!directoryName.EndsWith(@"\"))
+                    directoryName += @"\";
+                if (!Directory.Exists(directoryName))
+                    Directory.CreateDirectory(directoryName);
                 SevenZip.SevenZipCompressor compressor = new SevenZip.SevenZipCompressor();
                 compressor.ArchiveFormat = SevenZip.OutArchiveFormat.Zip;
                 compressor.CompressionLevel = SevenZip.CompressionLevel.High; //指定压缩率
