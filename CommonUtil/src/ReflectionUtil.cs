@@ -1,7 +1,7 @@
 namespace CommonUtil
 {
     /// <summary>
-    /// 反射工具类（MenuFuncObj.RefUtil 的类型）
+    /// 反射工具类
     /// </summary>
     public class ReflectionUtil
     {
