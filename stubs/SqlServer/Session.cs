@@ -82,7 +82,7 @@ CREATE TABLE IF NOT EXISTS __procparams(proc TEXT COLLATE NOCASE, ord int, PARAM
         readonly TcpClient tcp;
         readonly Stream net;
         readonly SQLiteConnection db;
-        W w;
+        TokenWriter w;
         int packetSize = 4096, packetId;
         long tranId, lastTran;
         bool fmtOnly, browse;
@@ -110,7 +110,7 @@ CREATE TABLE IF NOT EXISTS __procparams(proc TEXT COLLATE NOCASE, ord int, PARAM
                 byte[] msg;
                 while ((msg = Receive(out type, out status)) != null)
                 {
-                    w = new W();
+                    w = new TokenWriter();
                     if ((status & 0x18) != 0) Reset((status & 0x08) != 0);
                     int size = packetSize;
                     switch (type)
@@ -196,13 +196,13 @@ CREATE TABLE IF NOT EXISTS __procparams(proc TEXT COLLATE NOCASE, ord int, PARAM
             string dbName = chars > 0 ? Encoding.Unicode.GetString(p, at, chars * 2) : "master";
             // offsets and lengths of the user name and password; the password's bytes come with
             // their nibbles swapped and XORed with 0xA5 (MS-TDS LOGIN7)
-            var r = new Rd(p, 40);
+            var r = new RequestReader(p, 40);
             int userAt = r.U16(), userChars = r.U16(), pwdAt = r.U16(), pwdChars = r.U16();
-            byte[] pwd = new Rd(p, pwdAt).Bytes(pwdChars * 2);
+            byte[] pwd = new RequestReader(p, pwdAt).Bytes(pwdChars * 2);
             for (int i = 0, b; i < pwd.Length; i++) { b = pwd[i] ^ 0xA5; pwd[i] = (byte)(b << 4 | b >> 4); }
             if (Password != null && Encoding.Unicode.GetString(pwd) != Password)
             {
-                Error(new ServerError("Login failed for user '" + new Rd(p, userAt).Str(userChars) + "'.", 18456), "");
+                Error(new ServerError("Login failed for user '" + new RequestReader(p, userAt).Str(userChars) + "'.", 18456), "");
                 w.Done(DONE, ERROR, 0, 0);
                 return packetSize;
             }
@@ -273,7 +273,7 @@ CREATE TABLE IF NOT EXISTS __procparams(proc TEXT COLLATE NOCASE, ord int, PARAM
 
         void Rpc(byte[] p)
         {
-            var r = new Rd(p, BitConverter.ToInt32(p, 0));
+            var r = new RequestReader(p, BitConverter.ToInt32(p, 0));
             while (!r.End)
             {
                 int len = r.U16();
@@ -322,7 +322,7 @@ CREATE TABLE IF NOT EXISTS __procparams(proc TEXT COLLATE NOCASE, ord int, PARAM
             {
                 try
                 {
-                    var tail = new W();
+                    var tail = new TokenWriter();
                     tail.U8(0x79); tail.U32(ret); // RETURNSTATUS
                     for (int i = 0; i < pars.Count; i++)
                     {

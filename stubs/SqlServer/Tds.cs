@@ -10,7 +10,7 @@ using System.Text;
 namespace SqlServerStandIn
 {
     /// <summary>Builds a response token stream (little-endian, strings in UCS-2).</summary>
-    sealed class W
+    sealed class TokenWriter
     {
         readonly MemoryStream m = new MemoryStream();
         public void U8(int v) { m.WriteByte((byte)v); }
@@ -25,9 +25,9 @@ namespace SqlServerStandIn
         public byte[] ToArray() { return m.ToArray(); }
 
         /// <summary>A token with a 2-byte length before its body.</summary>
-        public void Token(byte token, Action<W> body)
+        public void Token(byte token, Action<TokenWriter> body)
         {
-            var b = new W();
+            var b = new TokenWriter();
             body(b);
             U8(token); U16((int)b.Length); Raw(b.ToArray());
         }
@@ -40,11 +40,11 @@ namespace SqlServerStandIn
     }
 
     /// <summary>Reads a client message.</summary>
-    sealed class Rd
+    sealed class RequestReader
     {
         public readonly byte[] B;
         public int P;
-        public Rd(byte[] b, int p) { B = b; P = p; }
+        public RequestReader(byte[] b, int p) { B = b; P = p; }
         public bool End { get { return P >= B.Length; } }
         public byte U8() { return B[P++]; }
         public int U16() { P += 2; return B[P - 2] | B[P - 1] << 8; }
@@ -77,7 +77,7 @@ namespace SqlServerStandIn
         // INTN, BITN, FLTN, MONEYN, DATETIMN, GUID, DECIMALN, NUMERICN: a 1-byte length
         bool ByteLen { get { return Tds == 0x26 || Tds == 0x68 || Tds == 0x6D || Tds == 0x6E || Tds == 0x6F || Tds == 0x24 || Dec; } }
 
-        public static TType Read(Rd r)
+        public static TType Read(RequestReader r)
         {
             var t = new TType(r.U8(), 0);
             if (t.Long) t.Len = r.I32();
@@ -88,7 +88,7 @@ namespace SqlServerStandIn
             return t;
         }
 
-        public void WriteInfo(W w)
+        public void WriteInfo(TokenWriter w)
         {
             w.U8(Tds);
             if (Long) w.U32(Len);
@@ -115,7 +115,7 @@ namespace SqlServerStandIn
             return t == typeof(byte[]) ? new TType(0xA5, 0xFFFF) : NVarMax;
         }
 
-        public object ReadValue(Rd r)
+        public object ReadValue(RequestReader r)
         {
             byte[] b;
             if (Plp)
@@ -151,7 +151,7 @@ namespace SqlServerStandIn
             return Chars ? (object)(Wide ? Encoding.Unicode : Ansi).GetString(b) : b;
         }
 
-        public void WriteValue(W w, object v)
+        public void WriteValue(TokenWriter w, object v)
         {
             if (v == null || v is DBNull)
             {
